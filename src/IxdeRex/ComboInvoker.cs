@@ -85,7 +85,7 @@ namespace IxdeRex
             {
                 for (int i = 0; i < originParas.Length; i++)
                 {
-                    int lastPoint = originParas[i].IndexOf('.');
+                    int lastPoint = originParas[i].LastIndexOf('.');
                     if (-1 != lastPoint)
                     {
                         string extension = originParas[i].Substring(lastPoint + 1);
