@@ -1,4 +1,3 @@
-using IxdeRex;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]

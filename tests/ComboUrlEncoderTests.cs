@@ -1,4 +1,3 @@
-using IxdeRex;
 using Xunit;
 
 namespace IxdeRex.Tests

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Net;
 using System.Threading;
-using IxdeRex;
 using Xunit;
 
 namespace IxdeRex.Tests
