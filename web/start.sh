@@ -4,7 +4,7 @@
 set -e
 WEB="$(cd "$(dirname "$0")" && pwd)"
 dotnet build "$WEB/../src/IxdeRex" -o "$WEB/bin" -nologo -v q
-RUN="$(mktemp -d)"
+RUN="$(mktemp -d)" && chmod 755 "$RUN"
 fastcgi-mono-server4 /applications=/:"$WEB" /socket=tcp:127.0.0.1:9000 &
 MONO_PID=$!
 nginx -p "$RUN" -c "$WEB/nginx.conf" &
