@@ -30,6 +30,9 @@ namespace IxdeRex.Tests
             Write("Scripts/test-a.js", "A");
             Write("Scripts/test-b.js", "B");
             Write("Scripts/test-big.js", new string('z', 7000));
+            Write("Scripts/test-c.js", new string('c', 4000));
+            Write("Scripts/test-d.js", new string('d', 4000));
+            Write("Scripts/test-6mb.js", new string('m', ComboHelper.MAX_MERGE_FILE_SIZE + 1));
             Write("test-secret.js", "SECRET");
             Write("Styles/test-a.css", "a{}");
             Write("Styles/test-b.css", "b{}");
@@ -133,6 +136,16 @@ namespace IxdeRex.Tests
 
             Assert.InRange(merged.Length - 2, 1, ComboHelper.MAX_SINGLE_REMOTE_FILE_SIZE);
             Assert.Equal(new string('z', merged.Length - 2) + "\r\n", merged);
+
+            merged = Merge("/combo.axd?" + SiteFixture.Site + "/Scripts/test-c.js&" + SiteFixture.Site + "/Scripts/test-d.js", ".js");
+
+            Assert.Equal(new string('c', 4000) + "\r\n" + new string('d', 4000) + "\r\n", merged);
+        }
+
+        [Fact]
+        public void MergeStopsAt6MB()
+        {
+            Assert.Equal(new string('m', ComboHelper.MAX_MERGE_FILE_SIZE), Merge("/combo.axd?/Scripts/test-6mb.js", ".js"));
         }
 
         [Fact]

@@ -75,7 +75,7 @@ namespace IxdeRex
                 byte[] fileSplitBytes = Encoding.UTF8.GetBytes("\r\n");
                 //一共读取过的字节数
                 int totalReadCount = 0;
-                //远程文件读取过的字节数
+                //当前远程文件读取过的字节数
                 int totalRemoteReadCount = 0;
                 foreach (var originFile in _files)
                 {
@@ -94,6 +94,7 @@ namespace IxdeRex
                         if (originFile.IsRemote)
                         {
                             readStream = originFile.GetStream(out encoding);
+                            totalRemoteReadCount = 0;
                             if (readStream != null)
                             {
                                 //读取远程内容
@@ -117,6 +118,7 @@ namespace IxdeRex
                                         && (totalReadCount > ComboHelper.MAX_MERGE_FILE_SIZE))
                                     {
                                         totalReadCount -= singleReadCount;
+                                        fileStream.Close();
                                         return path;
                                     }
                                     fileStream.Write(readBytes, 0, singleReadCount);
@@ -144,6 +146,7 @@ namespace IxdeRex
                                             && (totalReadCount > ComboHelper.MAX_MERGE_FILE_SIZE))
                                         {
                                             totalReadCount -= singleReadCount;
+                                            fileStream.Close();
                                             return path;
                                         }
                                         fileStream.Write(readBytes, 0, singleReadCount);

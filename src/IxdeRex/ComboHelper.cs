@@ -117,7 +117,11 @@ namespace IxdeRex
         {
             string fileName = string.Empty;
             byte[] strBytes = Encoding.Default.GetBytes(queryString);
-            byte[] md5Bytes = sha1.ComputeHash(strBytes);
+            byte[] md5Bytes;
+            lock (sha1)
+            {
+                md5Bytes = sha1.ComputeHash(strBytes);
+            }
             fileName = BitConverter.ToString(md5Bytes);
             return "/Scripts/AutoCreated/" + fileName + "ixderex-auto-gen";
         }
