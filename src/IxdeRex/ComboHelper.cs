@@ -55,8 +55,8 @@ namespace IxdeRex
                 //文件存在就直接调用
                 if (cacheObj != null && File.Exists(path))
                 {
-                    string mimi = cacheObj as string;
-                    if (!string.IsNullOrWhiteSpace(mimi))
+                    string contentType = cacheObj as string;
+                    if (!string.IsNullOrWhiteSpace(contentType))
                     {
                         RedirectPath(path);
                         return true;
@@ -117,12 +117,12 @@ namespace IxdeRex
         {
             string fileName = string.Empty;
             byte[] strBytes = Encoding.Default.GetBytes(queryString);
-            byte[] md5Bytes;
+            byte[] hashBytes;
             lock (sha1)
             {
-                md5Bytes = sha1.ComputeHash(strBytes);
+                hashBytes = sha1.ComputeHash(strBytes);
             }
-            fileName = BitConverter.ToString(md5Bytes);
+            fileName = BitConverter.ToString(hashBytes);
             return "/Scripts/AutoCreated/" + fileName + "ixderex-auto-gen";
         }
 

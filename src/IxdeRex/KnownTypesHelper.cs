@@ -37,19 +37,19 @@ namespace IxdeRex
         /// <returns></returns>
         internal static string GetContentType(KnownTypes type)
         {
-            string contextString = "application/x-javascript";
+            string contentTypeString = "application/x-javascript";
 
             switch (type)
             {
                 case KnownTypes.JavaScript:
-                    contextString = "application/x-javascript";
+                    contentTypeString = "application/x-javascript";
                     break;
                 case KnownTypes.Stylesheet:
-                    contextString = "text/css";
+                    contentTypeString = "text/css";
                     break;
             }
 
-            return contextString;
+            return contentTypeString;
         }
 
         /// <summary>
