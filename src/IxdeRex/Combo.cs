@@ -178,8 +178,8 @@ namespace IxdeRex
         /// <returns></returns>
         public virtual int FilterFilePath()
         {
-            int invailedCount = 0;
-            return invailedCount;
+            int invalidCount = 0;
+            return invalidCount;
         }
 
         /// <summary>

@@ -11,25 +11,25 @@ namespace IxdeRex
 
     internal class ComboFileEqualityComparerList : IEqualityComparerList<ComboFile>
     {
-        IngoreCaseDictionary _ingoreCaseDictionary = null;
+        IgnoreCaseDictionary _ignoreCaseDictionary = null;
         public ComboFileEqualityComparerList()
         {
-            _ingoreCaseDictionary = new IngoreCaseDictionary();
+            _ignoreCaseDictionary = new IgnoreCaseDictionary();
         }
 
         public void Add(ComboFile obj)
         {
-            _ingoreCaseDictionary.Add(obj.Path, null);
+            _ignoreCaseDictionary.Add(obj.Path, null);
         }
 
         public bool Contains(ComboFile obj)
         {
-            return _ingoreCaseDictionary.ContainsKey(obj.Path);
+            return _ignoreCaseDictionary.ContainsKey(obj.Path);
         }
 
         public void Dispose()
         {
-            _ingoreCaseDictionary = null;
+            _ignoreCaseDictionary = null;
         }
     }
 }

@@ -33,17 +33,17 @@ namespace IxdeRex
             if (context == null) return false;
             ComboInvoker invoker = new ComboInvoker();
             string instancePath = DecodeComboUrl(context.Request.RawUrl);
-            string[] urlParaMeters = instancePath.Split(new char[] { '?' });
+            string[] urlParameters = instancePath.Split(new char[] { '?' });
 
             StringBuilder builder = new StringBuilder();
-            if (urlParaMeters != null && urlParaMeters.Length > 1)
+            if (urlParameters != null && urlParameters.Length > 1)
             {
-                int l = urlParaMeters.Length - 1;
+                int l = urlParameters.Length - 1;
                 for (int i = 1; i < l; i++)
                 {
-                    builder.Append(urlParaMeters[i]).Append('&');
+                    builder.Append(urlParameters[i]).Append('&');
                 }
-                builder.Append(urlParaMeters[l]);
+                builder.Append(urlParameters[l]);
             }
 
 

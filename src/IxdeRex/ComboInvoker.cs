@@ -61,7 +61,7 @@ namespace IxdeRex
             }
 
             filePaths = new List<ComboFile>();
-            paras = new IngoreCaseDictionary();
+            paras = new IgnoreCaseDictionary();
             //文件参扩展名名 类似.css或.js
             string[] originParas = queryString.Split(new char[] { '&' });
             for (int i = 0; i < originParas.Length; i++)
@@ -139,11 +139,11 @@ namespace IxdeRex
         #endregion
     }
 
-    internal class IngoreCaseDictionary : IDictionary<string, string>
+    internal class IgnoreCaseDictionary : IDictionary<string, string>
     {
         Dictionary<string, string> _instance = new Dictionary<string, string>();
 
-        private string GetStardardItem(string key) 
+        private string GetStandardItem(string key) 
         {
             return key.ToLower();
         }
@@ -152,12 +152,12 @@ namespace IxdeRex
 
         public void Add(string key, string value)
         {
-            _instance.Add(GetStardardItem(key), value);
+            _instance.Add(GetStandardItem(key), value);
         }
 
         public bool ContainsKey(string key)
         {
-            return _instance.ContainsKey(GetStardardItem(key));
+            return _instance.ContainsKey(GetStandardItem(key));
         }
 
         public ICollection<string> Keys
@@ -167,12 +167,12 @@ namespace IxdeRex
 
         public bool Remove(string key)
         {
-            return _instance.Remove(GetStardardItem(key));
+            return _instance.Remove(GetStandardItem(key));
         }
 
         public bool TryGetValue(string key, out string value)
         {
-            return _instance.TryGetValue(GetStardardItem(key), out value);
+            return _instance.TryGetValue(GetStandardItem(key), out value);
         }
 
         public ICollection<string> Values
@@ -184,11 +184,11 @@ namespace IxdeRex
         {
             get
             {
-                return _instance[GetStardardItem(key)];
+                return _instance[GetStandardItem(key)];
             }
             set
             {
-                _instance[GetStardardItem(key)] = value;
+                _instance[GetStandardItem(key)] = value;
             }
         }
 
@@ -198,7 +198,7 @@ namespace IxdeRex
 
         public void Add(KeyValuePair<string, string> item)
         {
-            _instance.Add(GetStardardItem(item.Key), item.Value);
+            _instance.Add(GetStandardItem(item.Key), item.Value);
         }
 
         public void Clear()
@@ -209,7 +209,7 @@ namespace IxdeRex
         public bool Contains(KeyValuePair<string, string> item)
         {
             KeyValuePair<string, string> tempItem
-                = new KeyValuePair<string, string>(GetStardardItem(item.Key), item.Value);
+                = new KeyValuePair<string, string>(GetStandardItem(item.Key), item.Value);
             return _instance.Contains(tempItem);
         }
 
@@ -234,7 +234,7 @@ namespace IxdeRex
 
         public bool Remove(KeyValuePair<string, string> item)
         {
-            return _instance.Remove(GetStardardItem(item.Key));
+            return _instance.Remove(GetStandardItem(item.Key));
         }
 
         #endregion

@@ -14,21 +14,21 @@ namespace IxdeRex
 
         public override int FilterFilePath()
         {
-            int invailedCount =  base.FilterFilePath();
+            int invalidCount =  base.FilterFilePath();
 
             foreach (var file in Files)
             {
                 if (!file.IsRemote && !file.Path.StartsWith("/Styles/"))
                 {
                     file.SetSafe(false);
-                    invailedCount++;
+                    invalidCount++;
                 }
                 else
                 {
                     file.SetSafe(true);
                 }
             }
-            return invailedCount;
+            return invalidCount;
         }
     }
 }

@@ -18,14 +18,14 @@ namespace IxdeRex
 
         public override int FilterFilePath()
         {
-            int invailedCount = base.FilterFilePath();
+            int invalidCount = base.FilterFilePath();
 
             foreach (var file in Files)
             {
                 if (!file.IsRemote && !file.Path.StartsWith("/Scripts/"))
                 {
                     file.SetSafe(false);
-                    invailedCount++;
+                    invalidCount++;
                 }
                 else
                 {
@@ -33,7 +33,7 @@ namespace IxdeRex
                 }
             }
 
-            return invailedCount;
+            return invalidCount;
         }
     }
 }
