@@ -134,11 +134,10 @@ namespace IxdeRex
 
                                 if (readStream is FileStream)
                                 {
-                                    FileStream localFileStream = (FileStream)readStream;
                                     byte[] readBytes = new byte[2048];
                                     int singleReadCount = 0;
 
-                                    while ((singleReadCount = localFileStream.Read(readBytes, 0, readBytes.Length)) != 0)
+                                    while ((singleReadCount = readStream.Read(readBytes, 0, readBytes.Length)) != 0)
                                     {
                                         totalReadCount += singleReadCount;
                                         //超过6M

@@ -76,7 +76,7 @@ namespace IxdeRex
                 {
                     return true;
                 }
-                else if(_isSafe.HasValue && _isSafe.HasValue)
+                else if(_isSafe.HasValue)
                 {
                     return _isSafe.Value;
                 }
@@ -106,7 +106,7 @@ namespace IxdeRex
         {
             get
             {
-                if (!_isRemote.HasValue || !_isRemote.HasValue)
+                if (!_isRemote.HasValue)
                 {
                     if (_path.StartsWith("http://", StringComparison.OrdinalIgnoreCase)
                         || _path.StartsWith("https://", StringComparison.OrdinalIgnoreCase))
